@@ -286,8 +286,8 @@ namespace InstallCompenent
             {
                 using (Microsoft.Win32.TaskScheduler.TaskService ts = new Microsoft.Win32.TaskScheduler.TaskService())
                 {
-                    // The second argument set to true means a missing task causes no exception.
-                    ts.RootFolder.DeleteTask("SelfClear", true);
+                    // The second argument set to false means a missing task causes no exception.
+                    ts.RootFolder.DeleteTask("SelfClear", false);
                 }
                 return "";
             }
