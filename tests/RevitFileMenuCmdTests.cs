@@ -23,8 +23,7 @@ namespace Tests
                 RevitVersionTests.Project("office.rvt", "2019"),
             });
 
-            Assert.Equal(1, menu.Items.Count);
-            ToolStripItem item = menu.Items[0];
+            ToolStripItem item = (ToolStripItem)Assert.Single(menu.Items);
             Assert.Equal("Revit 2019,2021,未知版本  [Identified by 示例科技]", item.Text);
             Assert.Equal(16, item.Image.Width);
         }
@@ -38,8 +37,7 @@ namespace Tests
                 RevitVersionTests.Family("b.rfa", "2019"),
             });
 
-            Assert.Equal(1, menu.Items.Count);
-            Assert.Equal("Revit 2019版本  [Identified by 示例科技]", menu.Items[0].Text);
+            Assert.Equal("Revit 2019版本  [Identified by 示例科技]", ((ToolStripItem)Assert.Single(menu.Items)).Text);
         }
     }
 }
