@@ -76,19 +76,21 @@ namespace Microsoft.Win32.TaskScheduler
             {
                 lines.AddRange(new[] { action.Path, action.Arguments, action.WorkingDirectory });
             }
-            Directory.CreateDirectory(Path.GetDirectoryName(TaskFile(name)));
-            File.WriteAllLines(TaskFile(name), lines);
+            string file = TaskFile(name);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllLines(file, lines);
         }
 
         /// <summary>With exceptionOnNotExists true, a missing task throws; with false it is quiet.</summary>
         public void DeleteTask(string name, bool exceptionOnNotExists)
         {
-            if (!File.Exists(TaskFile(name)))
+            string file = TaskFile(name);
+            if (!File.Exists(file))
             {
                 if (exceptionOnNotExists) throw new FileNotFoundException("The task does not exist.", name);
                 return;
             }
-            File.Delete(TaskFile(name));
+            File.Delete(file);
         }
     }
 }
