@@ -45,7 +45,7 @@ namespace selleVik
                     {
                         try
                         {
-                            string extension = Path.GetExtension(filePath);//后缀
+                            string extension = Path.GetExtension(filePath).ToLowerInvariant();//后缀
                             string headTitle = "";//匹配信息头
                             string matchPattern = "";//匹配Pattern
                             bool isRf = false;  //表示族文件
@@ -85,6 +85,7 @@ namespace selleVik
                         }
                         catch (Exception)
                         {
+                            version = GetVersion(fs);
                         }
                         finally
                         {
