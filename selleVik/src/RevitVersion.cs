@@ -97,7 +97,7 @@ namespace selleVik
                 {
                     // If the file is not a readable compound file, fall back to scanning the raw
                     // bytes of the same stream for a version string.
-                    version = GetVersion(fs); ;
+                    version = GetVersion(fs);
                 }
                 fs.Close();
                 fs.Dispose();
@@ -114,7 +114,7 @@ namespace selleVik
         public static string GetVersion(FileStream fs)
         {
             string version = string.Empty;
-            Encoding word = Encoding.Unicode;
+            Encoding encoding = Encoding.Unicode;
             // Each pass starts one byte later, for offsets 0 to 19, so that text at an odd byte
             // offset still decodes correctly as UTF-16.
             for (int i = 0; i < 20; i++)
@@ -126,7 +126,7 @@ namespace selleVik
                 // boundary is missed by that chunk.
                 while (fs.Read(buffer, 0, buffer.Length) != 0)
                 {
-                    string text = word.GetString(buffer);
+                    string text = encoding.GetString(buffer);
                     Regex regex = new Regex(MatchVersion);
                     Match match = regex.Match(text);
                     if (match.Success)
